@@ -11,7 +11,7 @@ namespace FixProblemDocxFiles {
                 wordApp.Visible = false;
                 try
                 {
-                    foreach (string fileName in Directory.GetFiles(".", "*.DOCX"))
+                    foreach (string fileName in Directory.GetFiles(".", "*.DOCX", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }))
                     {
                         Console.WriteLine($"Saving {fileName}");
                         var fullSourcePath = Path.GetFullPath(fileName);

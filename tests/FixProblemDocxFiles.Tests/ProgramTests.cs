@@ -10,14 +10,14 @@ namespace FixProblemDocxFiles.Tests {
         [Fact]
         public void SavesEachWordDocumentUnderItsOwnName() {
             var folder = Directory.CreateTempSubdirectory().FullName;
-            MakeDocument(Path.Combine(folder, "Report.DOCX"), "Quarterly report");
+            MakeDocument(Path.Combine(folder, "Report.docx"), "Quarterly report");
             MakeDocument(Path.Combine(folder, "Memo.DOCX"), "Staff memo");
 
             var output = RunProgram(folder);
 
-            Assert.Contains("Saving ./Report.DOCX", output);
+            Assert.Contains("Saving ./Report.docx", output);
             Assert.Contains("Saving ./Memo.DOCX", output);
-            Assert.Equal("Quarterly report", ReadText(Path.Combine(folder, "Report.DOCX")));
+            Assert.Equal("Quarterly report", ReadText(Path.Combine(folder, "Report.docx")));
             Assert.Equal("Staff memo", ReadText(Path.Combine(folder, "Memo.DOCX")));
             Assert.DoesNotContain("Error", output);
             Assert.EndsWith("Press ENTER to close." + Environment.NewLine, output);
