@@ -65,8 +65,10 @@ namespace FixProblemDocxFiles {
                             document.Close(Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges);
                             document = null;
                         } catch (Exception exception) {
-                            // Return the source back to what it was.
-                            File.Move(tempName, fullSourcePath);
+                            // Return the source back to what it was, over any partial file that
+                            // SaveAs2 left, once Word lets go of it.
+                            document?.Close(Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges);
+                            File.Move(tempName, fullSourcePath, true);
                             // A failure is reported and the loop goes on to the next file.
                             Console.WriteLine($"Error {exception}");
                         }

@@ -29,11 +29,21 @@ namespace FixProblemDocxFiles.Tests {
             var brokenPath = Path.Combine(folder, "Broken.DOCX");
             File.WriteAllText(brokenPath, "plain text, not a document");
             var brokenBytes = File.ReadAllBytes(brokenPath);
+            // A damaged document opens, but saving it fails after the new file is begun.
+            var damagedPath = Path.Combine(folder, "Damaged.DOCX");
+            MakeDocument(damagedPath, "Damaged text");
+            var damagedBytes = File.ReadAllBytes(damagedPath);
+            // The part's compressed data follows its name and extra field in the local zip header.
+            var nameStart = damagedBytes.AsSpan().IndexOf("word/document.xml"u8);
+            var dataStart = nameStart + "word/document.xml".Length + BitConverter.ToUInt16(damagedBytes, nameStart - 2);
+            Array.Fill(damagedBytes, (byte)0xFF, dataStart + 2, 8);
+            File.WriteAllBytes(damagedPath, damagedBytes);
             MakeDocument(Path.Combine(folder, "Good.DOCX"), "Still saved");
 
             var output = RunProgram(folder);
 
             Assert.Equal(brokenBytes, File.ReadAllBytes(brokenPath));
+            Assert.Equal(damagedBytes, File.ReadAllBytes(damagedPath));
             Assert.Contains("Error", output);
             Assert.Contains("Saving ./Good.DOCX", output);
             Assert.Equal("Still saved", ReadText(Path.Combine(folder, "Good.DOCX")));
