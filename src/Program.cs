@@ -17,7 +17,7 @@ namespace FixProblemDocxFiles {
                         var fullSourcePath = Path.GetFullPath(fileName);
                         // The source extension is appended so the moved copy keeps its .docx
                         // extension.
-                        var tempName = Path.GetTempFileName() + Path.GetExtension(fullSourcePath);
+                        var tempName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.GetExtension(fullSourcePath);
                         // The source is moved away first so that SaveAs2 can write a fresh file
                         // under the original name. If opening or saving throws, the catch block
                         // moves it back.
